@@ -1,0 +1,38 @@
+namespace org.renleza.lib3d2.buffers;
+
+using System;
+using org.renleza.math;
+
+public interface IC3DGeometryContainer
+{
+	int getFaceCount();
+	float[][] getVertexAttr();
+	int[][] getIndices();
+	int[] getFaceCounts();
+	void setFaceCounts(int[] counts);
+}
+
+public class IC3DGeometryContainerUtils
+{
+	public static Vector3Df calcNormal(float[] coords, int[] ring)
+	{
+		Vector3Df n = new Vector3Df();
+		for (int i = 0; i < ring.Length; i++)
+		{
+			Vector3Df a = getVertexPosition(ring[i], coords);
+			Vector3Df b = getVertexPosition(ring[(i + 1) % ring.Length], coords);
+			n.c[0] += (a.c[1] - b.c[1]) * (a.c[2] + b.c[2]);
+			n.c[1] += (a.c[2] - b.c[2]) * (a.c[0] + b.c[0]);
+			n.c[2] += (a.c[0] - b.c[0]) * (a.c[1] + b.c[1]);
+		}
+		return n.normalize();
+	}
+
+	public static Vector3Df calcNormal(IC3DGeometryContainer container, int face) => throw new NotImplementedException();
+
+	public static Vector3Df getVertexPosition(int index, float[] coords) => new Vector3Df(coords[index * 3], coords[index * 3 + 1], coords[index * 3 + 2]);
+
+	public static int getFirstEdgeIndex(int face, IC3DGeometryContainer container) => throw new NotImplementedException();
+
+	public static void removeFace(int face, IC3DGeometryContainer container) => throw new NotImplementedException();
+}
