@@ -4,11 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using com.esri.tool;
-using com.procedural.ceshape;
-using com.esri.tool.@internal;
-using org.renleza.lib3d2.buffers;
 using com.esri.prt.clients.ce;
+using com.esri.tool;
+using com.esri.tool.@internal;
+using com.procedural.ceshape;
+using org.renleza.lib3d2.buffers;
 
 public class MultipatchUtilities
 {

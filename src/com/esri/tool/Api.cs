@@ -1,8 +1,8 @@
 namespace com.esri.tool;
 
 using System;
-using com.esri.tool.@internal;
 using com.esri.prt.clients.ce;
+using com.esri.tool.@internal;
 
 public interface ITool
 {

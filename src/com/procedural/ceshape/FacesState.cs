@@ -1,11 +1,11 @@
 namespace com.procedural.ceshape;
 
 using System.Linq;
+using com.esri.tool.@internal;
 using com.procedural.cemodel;
 using org.renleza.lib3d2;
-using com.esri.tool.@internal;
-using Face = org.renleza.lib3d2.buffers.C3DBufferGeometry.Face;
 using org.renleza.ui.hid;
+using Face = org.renleza.lib3d2.buffers.C3DBufferGeometry.Face;
 
 public abstract class FacesState
 {

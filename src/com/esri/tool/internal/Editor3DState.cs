@@ -5,12 +5,12 @@ using System.Collections.Generic;
 using System.Linq;
 using com.procedural.cemodel;
 using com.procedural.ceshape;
+using org.renleza.collections;
 using org.renleza.lib3d2;
 using org.renleza.lib3d2.buffers;
-using Face = org.renleza.lib3d2.buffers.C3DBufferGeometry.Face;
-using org.renleza.collections;
-using SelectionMode = org.renleza.ui.hid.ITargetTool.SelectionMode;
 using org.renleza.math;
+using Face = org.renleza.lib3d2.buffers.C3DBufferGeometry.Face;
+using SelectionMode = org.renleza.ui.hid.ITargetTool.SelectionMode;
 
 public class Editor3DState
 {
