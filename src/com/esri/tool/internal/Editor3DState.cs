@@ -132,7 +132,7 @@ public class Editor3DState
 	public virtual void cleanup(IShape shape, float tolerance, float minMergeAngleDegrees)
 	{
 		ToolShape s = (ToolShape) shape;
-		List<Snapshot> before = snapshot();
+		List<Snapshot> before = inScene(s) ? snapshot() : null;
 		List<float> v = new List<float>();
 		int[] map = new int[s.vertices.Length / 3];
 		for (int i = 0; i < map.Length; i++)
@@ -169,7 +169,7 @@ public class Editor3DState
 		s.vertices = w;
 		s.faces = faces;
 		refresh(s.getNativeHandle());
-		if (inScene(s))
+		if (before != null)
 		{
 			addStep(before);
 		}
