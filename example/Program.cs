@@ -4,7 +4,6 @@ using com.esri.tool;
 // A host with a top-down view: pixel (x, y) looks down at (x, y), the terrain is at z = 0.
 class Host : IToolSupport
 {
-	public float[] getViewRay(int x, int y) => new float[] {x, y, 1000, 0, 0, -1};
 	public float[] mapToTerrain(int x, int y, bool includeShapes) => new float[] {x, y, 0};
 	public float getPixelSize(float x, float y, float z) => 1;
 	public void setShape(long handle, Shape shape) => Console.WriteLine("setShape " + handle);

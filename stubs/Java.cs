@@ -2,7 +2,7 @@
 // members this library calls, backed by .NET.
 namespace java.lang
 {
-	using System.Collections.Generic;
+	using System.Reflection;
 
 	public class Object
 	{
@@ -11,7 +11,7 @@ namespace java.lang
 
 	public class Class
 	{
-		private System.Type type;
+		internal System.Type type;
 
 		public Class(System.Type type) => this.type = type;
 
@@ -20,20 +20,13 @@ namespace java.lang
 
 	public abstract class Enum : Object
 	{
-		private static List<Enum> constants = new List<Enum>();
 		private string n;
 
-		protected Enum(string name, int ordinal)
-		{
-			n = name;
-			constants.Add(this);
-		}
+		protected Enum(string name, int ordinal) => n = name;
 
 		public string name() => n;
 
-		public string toString() => n;
-
-		public static Enum valueOf(Class c, string name) => constants.Find(x => x.n == name && instancehelper_getClass(x).getName() == c.getName()) ?? throw new IllegalArgumentException("No enum constant " + c.getName() + "." + name);
+		public static Enum valueOf(Class c, string name) => c.type.GetProperty(name, BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as Enum ?? throw new IllegalArgumentException("No enum constant " + c.getName() + "." + name);
 	}
 
 	public class String
@@ -126,7 +119,6 @@ namespace java.util
 
 	public class AbstractCollection : List<object>, Collection
 	{
-		protected IEqualityComparer<object> eq = EqualityComparer<object>.Default;
 		protected bool unique;
 
 		public virtual int size() => Count;
@@ -141,9 +133,9 @@ namespace java.util
 			return true;
 		}
 
-		public virtual bool remove(object o) => contains(o) && Remove(Find(x => eq.Equals(x, o)));
+		public virtual bool remove(object o) => Remove(o);
 
-		public virtual bool contains(object o) => Exists(x => eq.Equals(x, o));
+		public virtual bool contains(object o) => Contains(o);
 
 		public virtual Iterator iterator() => new Iter(ToArray());
 

@@ -6,7 +6,7 @@ using com.esri.prt.clients.ce;
 
 public class PrtEngine : ICEToolbox
 {
-	public RuleFileInfo getRuleFileInfo(string rpkURL) => new RuleFileInfo {startRules = new string[] {"SliceDistance", "Slice"}, attributes = new string[] {"posX", "posY", "posZ", "xAngle", "yAngle", "zAngle", "distance"}};
+	public RuleFileInfo getRuleFileInfo(string rpkURL) => new RuleFileInfo {startRules = new string[] {"SliceDistance", "Slice"}};
 
 	public PRTResult[] generate(MeshWrapper shape, string rpkURL, string startRule, java.util.Map attributes) => throw new NotImplementedException();
 }

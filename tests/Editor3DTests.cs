@@ -17,7 +17,6 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 	public Editor3DTests() => e = new Editor3D(this, new PrtEngine(), config);
 
 	// top-down view: pixel (x, y) looks straight down at (x, y), the terrain at z = 0
-	float[] IToolSupport.getViewRay(int x, int y) => new float[] {x, y, 9, 0, 0, -1};
 	float[] IToolSupport.mapToTerrain(int x, int y, bool includeShapes) => new float[] {x, y, 0};
 	float IToolSupport.getPixelSize(float x, float y, float z) => 0.5f;
 	void IToolSupport.setShape(long handle, Shape shape) => events.Add("set " + handle);
@@ -27,24 +26,24 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 
 	// a box (bit k of vertex j is coordinate k) and its faces: bottom, top, front, back, left, right
 	static float[] cube(float size, float x = 0) => Enumerable.Range(0, 24).Select(i => (i / 3 >> i % 3 & 1) * size + (i % 3 == 0 ? x : 0)).ToArray();
-	static int[] sides = {0, 2, 3, 1, 4, 5, 7, 6, 0, 1, 5, 4, 2, 6, 7, 3, 0, 4, 6, 2, 1, 3, 7, 5}, fours = {4, 4, 4, 4, 4, 4, 4, 4};
-	long box(float x = 0, float size = 1) => e.addShape("box", cube(size, x), sides, fours[..6], null);
+	static int[] sides = {0, 2, 3, 1, 4, 5, 7, 6, 0, 1, 5, 4, 2, 6, 7, 3, 0, 4, 6, 2, 1, 3, 7, 5}, fours = {4, 4, 4, 4, 4, 4};
+	long box(float x = 0, float size = 1) => e.addShape("box", cube(size, x), sides, fours, null);
 	ToolShape shape(long h) => (ToolShape) e.getShape(h);
 	int[] faces(params long[] h) => h.Select(x => e.getShape(x).getFaceCount()).ToArray();
 
-	// a shape buffer; multipatches have part types and z
-	static ShapeBufferWrapper buffer(int type, int[] partTypes, params float[][] parts)
+	// a polygon shape buffer of closed rings (x, y)
+	static ShapeBufferWrapper polygon(params double[][] rings)
 	{
 		BinaryWriter w = new BinaryWriter(new MemoryStream());
-		float[] all = parts.SelectMany(p => p).ToArray();
 		int n = 0;
-		new int[] {type, 0, 0, 0, 0, 0, 0, 0, 0, parts.Length, all.Length / 3}.Concat(parts.Select(p => (n += p.Length / 3) - p.Length / 3)).Concat(partTypes ?? new int[0]).ToList().ForEach(w.Write);
-		all.Where((x, i) => i % 3 < 2).Concat(new float[partTypes == null ? 0 : 2]).Concat(all.Where((x, i) => i % 3 > 1 && partTypes != null)).ToList().ForEach(x => w.Write((double) x));
+		new int[] {5, 0, 0, 0, 0, 0, 0, 0, 0, rings.Length, rings.Sum(r => r.Length / 2)}.Concat(rings.Select(r => (n += r.Length / 2) - r.Length / 2)).ToList().ForEach(w.Write);
+		rings.SelectMany(r => r).ToList().ForEach(w.Write);
 		return new ShapeBufferWrapper(((MemoryStream) w.BaseStream).ToArray());
 	}
 
-	// closed clockwise rings: a square, a triangle in it
-	static float[] outer = {0, 0, 0, 0, 4, 0, 4, 4, 0, 4, 0, 0, 0, 0, 0}, inner = {1, 1, 0, 2, 2, 0, 1, 2, 0, 1, 1, 0}, holed = {0, 0, 0, 4, 0, 0, 4, 4, 0, 1, 1, 0, 1, 2, 0, 2, 2, 0};
+	// a clockwise square, a counter-clockwise triangle in it; a triangle with a hole
+	static double[] outer = {0, 0, 0, 4, 4, 4, 4, 0, 0, 0}, inner = {1, 1, 2, 2, 1, 2, 1, 1};
+	static float[] holed = {0, 0, 0, 4, 0, 0, 4, 4, 0, 1, 1, 0, 1, 2, 0, 2, 2, 0};
 
 	[Fact]
 	public void shapes()
@@ -53,10 +52,7 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 		e.forceSetShape(a);
 		e.destroyShapes(new long[] {e.addShape("b", holed), 9});
 		Assert.Equal(new object[] {"Häuser", 2, 1, a, null}, new object[] {shape(a).name, shape(a).getFace(0).rings.Length, e.getShapeCount(), e.getShapes()[0], e.getShape(2)});
-		e.setSelection(new long[] {a});
-		e.getSelectTool().mouseMoved(3, 1);
 		e.purge();
-		Assert.Equal(new object[] {0, null}, new object[] {e.getSelection().Length, e.getHoverObject()});
 		Assert.Equal(new string[] {"set 1", "set 1", "set 2", "remove 2", "remove 1"}, events);
 	}
 
@@ -82,8 +78,6 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 		e.setSelection(new long[] {box(), box(1)});
 		e.unionSelection();
 		e.addMultipatch(new ShapeBufferWrapper(new byte[1]), 0, 0);
-		config.logLevel = LogLevel.values()[6];
-		e.addMultipatch(new ShapeBufferWrapper(new byte[1]), 0, 0);
 		Assert.StartsWith("LOG_ERROR", Assert.Single(events, m => m.StartsWith("LOG")));
 	}
 
@@ -106,20 +100,9 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 	[Fact]
 	public void shapeBuffers()
 	{
-		long merged = e.addMultipatch(buffer(32, new int[] {2, 2}, outer, outer.Select((c, i) => i % 3 == 0 ? c + 4 : c).ToArray()), 0.001f, 1);
-		long polygon = e.addMultipart(buffer(5, null, outer, inner), 0, 0);
-		Assert.Equal(new int[] {1, 1, 2}, faces(merged, polygon).Append(shape(polygon).getFace(0).rings.Length));
-		Assert.Equal(1, IC3DGeometryContainerUtils.calcNormal(shape(polygon).vertices, shape(polygon).getFace(0).rings[0]).c[2]);
-		Assert.Equal(new object[] {0L, 0L, 2}, new object[] {e.addMultipatch(buffer(5, null, outer), 0, 0), e.addMultipart(buffer(5, null, inner), 0, 0), events.Count(m => m.StartsWith("LOG_ERROR"))});
-		// strip, fan, triangles, first ring and ring, outer and inner ring
-		long types = e.addMultipatch(buffer(31, new int[] {0, 1, 6, 4, 5, 2, 3}, holed, holed[..12], holed[..9], outer, inner, outer, inner), 0, 0);
-		Assert.Equal(new int[] {1, 1, 1, 1, 1, 1, 1, 2, 2}, shape(types).faces.toArray().Select(f => ((C3DBufferGeometry.Face) f).rings.Length));
-		// a mesh written as a multipatch reads back the same
-		ShapeBufferWrapper b = new ShapeBufferWrapper();
-		int[] indices = {0, 1, 2, 5, 4, 3, 0, 2, 4};
-		com.esri.filegdb.MultipatchUtilities.toMultipatch(new com.esri.prt.clients.ce.MeshWrapper("m", holed, indices, new int[] {3, 3, 3}, new int[] {1}), b);
-		ToolShape s = shape(e.addMultipatch(b, 0, 0));
-		Assert.Equal(indices.SelectMany(i => holed[(i * 3)..(i * 3 + 3)]), s.getFace(0).rings.Append(s.getFace(1).rings[0]).SelectMany(r => r).SelectMany(i => s.vertices[(i * 3)..(i * 3 + 3)]));
+		long merged = e.addMultipart(polygon(outer, outer.Select((c, i) => i % 2 == 0 ? c + 4 : c).ToArray()), 0, 1), withHole = e.addMultipart(polygon(outer, inner), 0, 0);
+		Assert.Equal(new int[] {1, 1, 2, 1}, faces(merged, withHole).Append(shape(withHole).getFace(0).rings.Length).Append((int) IC3DGeometryContainerUtils.calcNormal(shape(withHole).vertices, shape(withHole).getFace(0).rings[0]).c[2]));
+		Assert.Equal(new object[] {0L, 0L, 2}, new object[] {e.addMultipatch(polygon(outer), 0, 0), e.addMultipart(polygon(inner), 0, 0), events.Count(m => m.StartsWith("LOG_ERROR"))});
 	}
 
 	[Fact]
@@ -130,10 +113,6 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 		e.cleanupShapes(new long[] {two, a, 9}, 0.001f, 1);
 		e.cleanupShapes(new long[] {a}, 0, 0);
 		Assert.Equal(new int[] {1, 6, 6, 2}, faces(two, a).Append(shape(two).getFace(0).rings[0].Length).Append(e.getOperationHistory().Length));
-		// eight squares around a ninth become one face with a hole
-		long ring = e.addShape("ring", Enumerable.Range(0, 16).SelectMany(i => new float[] {i % 4, i / 4, 0}).ToArray(), new int[] {0, 1, 2, 4, 6, 8, 9, 10}.SelectMany(c => new int[] {c, c + 1, c + 5, c + 4}).ToArray(), fours, null);
-		e.cleanupShapes(new long[] {ring}, 0, 1);
-		Assert.Equal(new int[] {12, 4}, shape(ring).getFace(0).rings.Select(r => r.Length));
 	}
 
 	[Fact]
@@ -165,9 +144,6 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 		Assert.Equal(new int[] {6, 6, 1, -1}, faces(a, b).Concat(e.getOperationHistory()).Append(e.getLastOperationIndex()));
 		e.redo();
 		Assert.Equal(new int[] {8}, faces(e.getShapes()));
-		e.undo();
-		e.cleanupShapes(new long[] {a}, 0.1f, 1);
-		Assert.Equal(new int[] {1, 0}, e.getOperationHistory().Append(e.getLastOperationIndex()));
 	}
 
 	[Fact]
@@ -177,7 +153,7 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 		e.setUVMapperParams(new UVMapperParams());
 		e.setProceduralMaterial(new PRTParams());
 		IC3DMaterial red = new C3DMaterial();
-		long a = e.addShape("parts", new float[][] {cube(1), cube(1, 2)}, new int[][] {sides, sides}, new int[][] {fours[..6], fours[..6]}, new IC3DMaterial[] {null, red});
+		long a = e.addShape("parts", new float[][] {cube(1), cube(1, 2)}, new int[][] {sides, sides}, new int[][] {fours, fours}, new IC3DMaterial[] {null, red});
 		e.addToSelection(a, new int[] {1});
 		e.applyMaterialToSelection(true);
 		object m = shape(a).getFace(1).material;

@@ -50,20 +50,13 @@ public abstract class ISketchTool : ITool
 
 	public virtual void activate() => est.setActiveTool(this);
 
-	public virtual void mouseMoved(int x, int y)
-	{
-		org.renleza.lib3d2.buffers.C3DBufferGeometry.Face f = est.pick(x, y);
-		est.setHoverObj(f == null || picksFaces() ? f : f.getContainer());
-	}
-
-	protected virtual bool picksFaces() => false;
+	public virtual void mouseMoved(int x, int y) => est.setHoverObj(est.pick(x, y)?.getContainer());
 
 	public virtual void setFallbackTool(ITool tool) => fallbackTool = tool;
 }
 
 public interface IToolSupport
 {
-	float[] getViewRay(int x, int y);
 	float[] mapToTerrain(int x, int y, bool includeShapes);
 	float getPixelSize(float x, float y, float z);
 	void setShape(long handle, Shape shape);
@@ -154,5 +147,4 @@ public class UVMapperParams
 public class RuleFileInfo
 {
 	public string[] startRules;
-	public string[] attributes;
 }

@@ -77,8 +77,6 @@ public class CombineFacesState : FacesState
 {
 	private java.util.List sources = new java.util.ArrayList();
 	private ToolShape target;
-	private string name;
-	private IC3DMaterial material;
 	private bool forceSelectionChange;
 
 	public CombineFacesState(Editor3DState est, java.util.Collection objects) : this(est, objects, null, null, null)
@@ -87,8 +85,6 @@ public class CombineFacesState : FacesState
 
 	public CombineFacesState(Editor3DState est, java.util.Collection objects, string name, IC3DMaterial material, IShape target) : base(est)
 	{
-		this.name = name;
-		this.material = material;
 		foreach (object o in objects.toArray().Append(target))
 		{
 			object s = o is Face ? ((Face) o).getContainer() : o;
@@ -126,11 +122,6 @@ public class CombineFacesState : FacesState
 		}
 		target.vertices = vertices;
 		target.faces = faces;
-		target.name = name ?? target.name;
-		foreach (Face f in faces)
-		{
-			f.material = material ?? f.material;
-		}
 		est.modifyScene(null, removed, false);
 		est.refresh(target.getNativeHandle());
 		if (forceSelectionChange)

@@ -318,44 +318,19 @@ public class Editor3DState
 
 	public virtual Face pick(int x, int y)
 	{
-		float[] ray = support.getViewRay(x, y);
-		Vector3Df o = new Vector3Df(ray[0], ray[1], ray[2]), d = new Vector3Df(ray[3], ray[4], ray[5]);
-		Face best = null;
-		float bestT = float.MaxValue;
+		Vector3Df p = mapToTerrain(x, y, true);
 		foreach (ToolShape s in scene.values())
 		{
 			foreach (Face f in s.faces)
 			{
-				Vector3Df n = IC3DGeometryContainerUtils.calcNormal(s.vertices, f.rings[0]);
-				float t = IC3DGeometryContainerUtils.getVertexPosition(f.rings[0][0], s.vertices).subEq(o).dot(n) / d.dot(n);
-				if (t >= 0 && t < bestT && contains(s.vertices, f.rings, new float[] {o.c[0] + t * d.c[0], o.c[1] + t * d.c[1], o.c[2] + t * d.c[2]}, n))
+				float[][] ring = f.rings[0].Select(i => s.vertices[(i * 3)..(i * 3 + 3)]).ToArray();
+				if (Math.Abs(IC3DGeometryContainerUtils.calcNormal(s.vertices, f.rings[0]).dot(new Vector3Df(ring[0][0], ring[0][1], ring[0][2]).subEq(p))) < 1E-3 && Enumerable.Range(0, 3).All(k => ring.Min(v => v[k]) <= p.c[k] && p.c[k] <= ring.Max(v => v[k])))
 				{
-					best = f;
-					bestT = t;
+					return f;
 				}
 			}
 		}
-		return best;
-	}
-
-	private static bool contains(float[] v, int[][] rings, float[] h, Vector3Df n)
-	{
-		int k = Math.Abs(n.c[0]) > Math.Abs(n.c[1]) ? 0 : 1;
-		k = Math.Abs(n.c[2]) > Math.Abs(n.c[k]) ? 2 : k;
-		int u = (k + 1) % 3, w = (k + 2) % 3;
-		bool inside = false;
-		foreach (int[] r in rings)
-		{
-			for (int i = 0, j = r.Length - 1; i < r.Length; j = i++)
-			{
-				float au = v[r[i] * 3 + u], aw = v[r[i] * 3 + w], bu = v[r[j] * 3 + u], bw = v[r[j] * 3 + w];
-				if ((aw > h[w]) != (bw > h[w]) && h[u] < (bu - au) * (h[w] - aw) / (bw - aw) + au)
-				{
-					inside = !inside;
-				}
-			}
-		}
-		return inside;
+		return null;
 	}
 
 	public virtual void setModelSelection(java.util.Collection objects, SelectionMode mode)

@@ -1,21 +1,18 @@
 namespace com.esri.tool.@internal;
 
-using System;
 using com.procedural.ceshape;
 using org.renleza.lib3d2;
 using Face = org.renleza.lib3d2.buffers.C3DBufferGeometry.Face;
 
 public class SelectTool : ISketchTool, ISelectTool
 {
-	private java.lang.Class[] filter;
-
-	public SelectTool(Editor3DState est, bool multiSelect) : this(est, multiSelect, null)
+	public SelectTool(Editor3DState est, bool multiSelect) : base(est)
 	{
 	}
 
-	public SelectTool(Editor3DState est, bool multiSelect, java.lang.Class[] filter) : base(est) => this.filter = filter;
-
-	protected override bool picksFaces() => filter != null && Array.IndexOf(filter, ikvm.@internal.ClassLiteral<Face>.Value) >= 0;
+	public SelectTool(Editor3DState est, bool multiSelect, java.lang.Class[] filter) : base(est)
+	{
+	}
 }
 
 public class MoveTool : ISketchTool, IMoveTool
