@@ -1,7 +1,7 @@
 using System;
 using com.esri.tool;
 
-// A host with a top-down view: pixel (x, y) looks down at (x, y), the terrain is at z = 0.
+// A host whose pixel (x, y) shows the point (x, y, 0).
 class Host : IToolSupport
 {
 	public float[] mapToTerrain(int x, int y, bool includeShapes) => new float[] {x, y, 0};

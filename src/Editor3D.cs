@@ -609,7 +609,7 @@ namespace com.esri.tool
 		/// <summary>
 		/// Removes faces from the end of the mesh backwards, stopping at the first face that is not
 		/// a cap. A cap is a face whose normal is within |dot| &gt; 0.999999 of the plane normal
-		/// and whose first vertex lies less than 0.999999 units from the plane along the normal.
+		/// and whose first vertex lies less than 1E-3 units from the plane along the normal.
 		/// Because the loop stops at the first non-cap face, this only works when the closing faces
 		/// come last in the mesh.
 		/// </summary>
@@ -626,7 +626,7 @@ namespace com.esri.tool
 				}
 				Vector3Df delta = IC3DGeometryContainerUtils.getVertexPosition(mesh.getIndices()[0][IC3DGeometryContainerUtils.getFirstEdgeIndex(iFace, mesh)], mesh.getVertexAttr()[0]);
 				delta.subEq(origin);
-				if (!(java.lang.Math.abs(delta.dot(normal)) < 0.999999f))
+				if (!(java.lang.Math.abs(delta.dot(normal)) < 1E-3f))
 				{
 					break;
 				}

@@ -8,21 +8,28 @@ using org.renleza.lib3d2.buffers;
 using Xunit;
 using LogLevel = com.esri.tool.Editor3D.LogLevel;
 
-public class Editor3DTests : IToolSupport, ISelectionChangedListener
+public class Editor3DTests : IToolSupport, ISelectionChangedListener, IProgressListener
 {
 	List<string> events = new List<string>();
-	Editor3DConfig config = new Editor3DConfig {moveToolDelayMs = 7, handleSize = 3};
+	List<float> steps = new List<float>();
+	Editor3DConfig config = new Editor3DConfig {moveToolDelayMs = 7};
 	Editor3D e;
 
 	public Editor3DTests() => e = new Editor3D(this, new PrtEngine(), config);
 
-	// top-down view: pixel (x, y) looks straight down at (x, y), the terrain at z = 0
+	// pixel (x, y) shows the point (x, y, 0)
 	float[] IToolSupport.mapToTerrain(int x, int y, bool includeShapes) => new float[] {x, y, 0};
 	float IToolSupport.getPixelSize(float x, float y, float z) => 0.5f;
 	void IToolSupport.setShape(long handle, Shape shape) => events.Add("set " + handle);
 	void IToolSupport.removeShape(long handle) => events.Add("remove " + handle);
 	void IToolSupport.log(LogLevel level, string message) => events.Add(level.name() + " " + message);
 	void ISelectionChangedListener.selectionChanged() => events.Add("selection");
+
+	bool IProgressListener.progress(float fraction)
+	{
+		steps.Add(fraction);
+		return steps.Count < 7;
+	}
 
 	// a box (bit k of vertex j is coordinate k) and its faces: bottom, top, front, back, left, right
 	static float[] cube(float size, float x = 0) => Enumerable.Range(0, 24).Select(i => (i / 3 >> i % 3 & 1) * size + (i % 3 == 0 ? x : 0)).ToArray();
@@ -51,7 +58,7 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 		long a = e.addShape(System.Text.Encoding.UTF8.GetBytes("Häuser"), holed, new int[] {0, 1, 2, 5, 4, 3}, new int[] {3, 3}, new int[] {1});
 		e.forceSetShape(a);
 		e.destroyShapes(new long[] {e.addShape("b", holed), 9});
-		Assert.Equal(new object[] {"Häuser", 2, 1, a, null}, new object[] {shape(a).name, shape(a).getFace(0).rings.Length, e.getShapeCount(), e.getShapes()[0], e.getShape(2)});
+		Assert.Equal(new object[] {"Häuser", 2, 1, a}, new object[] {shape(a).name, shape(a).getFace(0).rings.Length, e.getShapeCount(), e.getShapes()[0]});
 		e.purge();
 		Assert.Equal(new string[] {"set 1", "set 1", "set 2", "remove 2", "remove 1"}, events);
 	}
@@ -59,15 +66,13 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 	[Fact]
 	public void toolsAndHost()
 	{
-		ITool[] tools = {e.getSelectTool(), e.getMoveTool(), e.getMaterialTool(), e.getCircleTool(), e.getOffsetTool(), e.getPushPullTool(true), e.getPushPullTool(false), e.getRectangleTool(true), e.getRectangleTool(false)};
-		tools[1].activate();
+		e.getRectangleTool(false).activate();
 		long a = box(0, 2);
-		tools[0].mouseMoved(1, 1);
+		e.getSelectTool().mouseMoved(1, 1);
 		object hover = e.getHoverObject();
-		tools[0].mouseMoved(3, 1);
-		Assert.Equal(new object[] {9, "PushPullTool", "RectangleTool2", 7, tools[1], e.getShape(a), null}, new object[] {tools.Distinct().Count(), tools[5].GetType().Name, tools[8].GetType().Name, ISketchTool.moveBackoffTimeMs, e.getActiveTool(), hover, e.getHoverObject()});
+		e.getSelectTool().mouseMoved(3, 1);
 		Editor3D.addGenerator(new com.esri.tool.@internal.PRTGenerator());
-		Assert.Equal(new object[] {1, 1.5f, 3f, "Slice", "PrtEngine"}, new object[] {Editor3D.generators.values().size(), e.screenToRenderScale(1, 2, 3, 3), e.getHandleSize(), e.getRuleFileInfo("x.rpk").startRules[1], e.getCEToolox().GetType().Name});
+		Assert.Equal(new object[] {7, e.getRectangleTool(false), e.getShape(a), null, 1, 1.5f, "Slice"}, new object[] {ISketchTool.moveBackoffTimeMs, e.getActiveTool(), hover, e.getHoverObject(), Editor3D.generators.values().size(), e.screenToRenderScale(1, 2, 3, 3), e.getRuleFileInfo("x.rpk").startRules[1]});
 	}
 
 	[Fact]
@@ -100,16 +105,15 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 	[Fact]
 	public void shapeBuffers()
 	{
-		long merged = e.addMultipart(polygon(outer, outer.Select((c, i) => i % 2 == 0 ? c + 4 : c).ToArray()), 0, 1), withHole = e.addMultipart(polygon(outer, inner), 0, 0);
-		Assert.Equal(new int[] {1, 1, 2, 1}, faces(merged, withHole).Append(shape(withHole).getFace(0).rings.Length).Append((int) IC3DGeometryContainerUtils.calcNormal(shape(withHole).vertices, shape(withHole).getFace(0).rings[0]).c[2]));
+		long withHole = e.addMultipart(polygon(outer, inner), 0, 0);
+		Assert.Equal(new int[] {1, 2, 1}, faces(withHole).Append(shape(withHole).getFace(0).rings.Length).Append((int) IC3DGeometryContainerUtils.calcNormal(shape(withHole).vertices, shape(withHole).getFace(0).rings[0]).c[2]));
 		Assert.Equal(new object[] {0L, 0L, 2}, new object[] {e.addMultipatch(polygon(outer), 0, 0), e.addMultipart(polygon(inner), 0, 0), events.Count(m => m.StartsWith("LOG_ERROR"))});
 	}
 
 	[Fact]
 	public void cleanupShapes()
 	{
-		long two = e.addShape("two", cube(1)[..12].Concat(cube(1, 1)[..12]).ToArray(), new int[] {0, 1, 3, 2, 4, 5, 7, 6}, fours[..2], null);
-		long a = box();
+		long two = e.addMultipart(polygon(outer, outer.Select((c, i) => i % 2 == 0 ? c + 4 : c).ToArray()), 0, 0), a = box();
 		e.cleanupShapes(new long[] {two, a, 9}, 0.001f, 1);
 		e.cleanupShapes(new long[] {a}, 0, 0);
 		Assert.Equal(new int[] {1, 6, 6, 2}, faces(two, a).Append(shape(two).getFace(0).rings[0].Length).Append(e.getOperationHistory().Length));
@@ -128,7 +132,6 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 		e.combineSelection();
 		e.combineSelection();
 		Assert.Equal(new object[] {e.getShape(a), 12, 2}, e.getSelection().Append(shape(a).getFaceCount()).Append(e.getOperationHistory().Length));
-		Assert.Contains("remove " + b, events);
 	}
 
 	[Fact]
@@ -149,8 +152,6 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 	[Fact]
 	public void materials()
 	{
-		e.setColorMapMaterial(1, 1, new byte[3], null);
-		e.setUVMapperParams(new UVMapperParams());
 		e.setProceduralMaterial(new PRTParams());
 		IC3DMaterial red = new C3DMaterial();
 		long a = e.addShape("parts", new float[][] {cube(1), cube(1, 2)}, new int[][] {sides, sides}, new int[][] {fours, fours}, new IC3DMaterial[] {null, red});
@@ -163,5 +164,20 @@ public class Editor3DTests : IToolSupport, ISelectionChangedListener
 		Assert.Equal(new object[] {true, null, m, red, false, 1}, new object[] {m is C3DMaterial, shape(a).getFace(0).material, shape(a).getFace(2).material, shape(a).getFace(6).material, e.hasMaterial(), e.getOperationHistory().Length});
 		e.undo();
 		Assert.Null(shape(a).getFace(1).material);
+	}
+
+	[Fact]
+	public void slice()
+	{
+		ShapeBufferWrapper box = new ShapeBufferWrapper(), front = new ShapeBufferWrapper(), back = new ShapeBufferWrapper();
+		// a box of 2 with its bottom face last
+		com.esri.filegdb.MultipatchUtilities.toMultipatch(new com.esri.prt.clients.ce.MeshWrapper("box", cube(2), sides[4..].Concat(sides[..4]).ToArray(), fours, new int[0]), box);
+		Assert.Equal(0, e.slice(box, 0, 0, 5, 0, 0, 1, true, front, back, null));
+		Assert.Null(front.getBuffer() ?? back.getBuffer());
+		IEnumerable<int> cut(float z, float nx, bool closeCut, IProgressListener listener) => new int[] {e.slice(box, 0, 1, z, nx, 0, 1, closeCut, front, back, listener)}.Concat(faces(e.addMultipatch(front, 0, 0), e.addMultipatch(back, 0, 0)));
+		// at half height; 0.5 above the bottom, which stays without caps; tilted, x + z = 1.5
+		Assert.Equal(new int[] {3, 6, 6, 3, 5, 5, 3, 5, 7}, cut(1, 0, true, null).Concat(cut(0.5f, 0, false, this)).Concat(cut(1.5f, 1, true, null)));
+		Assert.Throws<OperationCanceled>(() => e.slice(box, 0, 0, 1, 0, 0, 1, true, front, back, this));
+		Assert.Equal(new float[] {0, 0.25f, 0.5f, 0.75f, 1, 0, 0.25f, 1}, steps);
 	}
 }

@@ -71,7 +71,7 @@ public class MultipatchUtilities
 
 	private static ToolShape toShape(Editor3DState est, MeshWrapper m) => est.newShape(null, m.getVertexAttr()[0], m.getIndices()[0], m.getFaceCounts(), m.getHoles());
 
-	private static int[] open(int[] ring) => ring.Length > 1 && ring[0] == ring[ring.Length - 1] ? ring.Take(ring.Length - 1).ToArray() : ring;
+	private static int[] open(int[] ring) => ring.Length > 1 && ring[0] == ring[^1] ? ring[..^1] : ring;
 
 	private static MeshWrapper toMesh(List<float> coords, List<int[]> rings, List<int> holes) => new MeshWrapper(null, coords.ToArray(), rings.SelectMany(r => Enumerable.Reverse(r)).ToArray(), rings.Select(r => r.Length).ToArray(), holes.ToArray());
 

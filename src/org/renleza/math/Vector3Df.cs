@@ -45,5 +45,5 @@ public class Vector3Df
 
 public class MathUtilities
 {
-	public static Vector3Df extractEulerAngles(Vector3Df xAxis, Vector3Df yAxis, Vector3Df zAxis) => throw new NotImplementedException();
+	public static Vector3Df extractEulerAngles(Vector3Df xAxis, Vector3Df yAxis, Vector3Df zAxis) => new Vector3Df(MathF.Atan2(yAxis.c[2], zAxis.c[2]), MathF.Asin(-xAxis.c[2]), MathF.Atan2(xAxis.c[1], xAxis.c[0]));
 }

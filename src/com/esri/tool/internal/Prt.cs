@@ -1,6 +1,5 @@
 namespace com.esri.tool.@internal;
 
-using System;
 using com.esri.prt.clients.ce;
 
 public class Options
@@ -12,14 +11,25 @@ public class Options
 
 public class PRTJob
 {
-	public PRTJob(ICEToolbox toolbox, MeshWrapper mesh, string rpkURL, string startRule) => throw new NotImplementedException();
+	internal ICEToolbox toolbox;
+	internal MeshWrapper mesh;
+	internal string rpkURL, startRule;
+	internal java.util.Map attributes = new java.util.HashMap();
 
-	public virtual void put(string key, object value) => throw new NotImplementedException();
+	public PRTJob(ICEToolbox toolbox, MeshWrapper mesh, string rpkURL, string startRule)
+	{
+		this.toolbox = toolbox;
+		this.mesh = mesh;
+		this.rpkURL = rpkURL;
+		this.startRule = startRule;
+	}
 
-	public virtual void setStartRule(string rule) => throw new NotImplementedException();
+	public virtual void put(string key, object value) => attributes.put(key, value);
+
+	public virtual void setStartRule(string rule) => startRule = rule;
 }
 
 public class PRTGenerator : IGeometryGenerator
 {
-	public static PRTResult[] runPRT(PRTJob job) => throw new NotImplementedException();
+	public static PRTResult[] runPRT(PRTJob job) => job.toolbox.generate(job.mesh, job.rpkURL, job.startRule, job.attributes);
 }

@@ -1,6 +1,6 @@
 namespace org.renleza.lib3d2.buffers;
 
-using System;
+using System.Linq;
 using org.renleza.math;
 
 public interface IC3DGeometryContainer
@@ -28,11 +28,16 @@ public class IC3DGeometryContainerUtils
 		return n.normalize();
 	}
 
-	public static Vector3Df calcNormal(IC3DGeometryContainer container, int face) => throw new NotImplementedException();
+	public static Vector3Df calcNormal(IC3DGeometryContainer container, int face) => calcNormal(container.getVertexAttr()[0], container.getIndices()[0].Skip(getFirstEdgeIndex(face, container)).Take(container.getFaceCounts()[face]).ToArray());
 
 	public static Vector3Df getVertexPosition(int index, float[] coords) => new Vector3Df(coords[index * 3], coords[index * 3 + 1], coords[index * 3 + 2]);
 
-	public static int getFirstEdgeIndex(int face, IC3DGeometryContainer container) => throw new NotImplementedException();
+	public static int getFirstEdgeIndex(int face, IC3DGeometryContainer container) => container.getFaceCounts().Take(face).Sum();
 
-	public static void removeFace(int face, IC3DGeometryContainer container) => throw new NotImplementedException();
+	public static void removeFace(int face, IC3DGeometryContainer container)
+	{
+		int first = getFirstEdgeIndex(face, container), count = container.getFaceCounts()[face];
+		container.getIndices()[0] = container.getIndices()[0].Where((v, i) => i < first || i >= first + count).ToArray();
+		container.setFaceCounts(container.getFaceCounts().Where((c, i) => i != face).ToArray());
+	}
 }
