@@ -195,8 +195,7 @@ namespace com.esri.tool
 		/// </summary>
 		public virtual IPushPullTool getPushPullTool(bool classic)
 		{
-			int _tmp = classic?1:0;
-			return _tmp == 0 ? ppt2 : ppt;
+			return classic ? ppt : ppt2;
 		}
 
 		public virtual IMoveTool getMoveTool()
@@ -219,8 +218,7 @@ namespace com.esri.tool
 		/// </summary>
 		public virtual IRectangleTool getRectangleTool(bool classic)
 		{
-			int _tmp = classic?1:0;
-			return _tmp == 0 ? rt2 : rt;
+			return classic ? rt : rt2;
 		}
 
 		public virtual ICircleTool getCircleTool()
@@ -254,9 +252,9 @@ namespace com.esri.tool
 				com.procedural.cemodel.IShape shp = est.getShape(h);
 				// Cleanup runs only when the tolerance and angle add up to more than zero, so
 				// passing 0 and 0 skips it. Unknown handles are skipped silently.
-				if (shp != null && ((float) vertexTolerance + (float) minMergeAngleDegrees) > 0f)
+				if (shp != null && vertexTolerance + minMergeAngleDegrees > 0f)
 				{
-					est.cleanup(shp, (float) vertexTolerance, (float) minMergeAngleDegrees);
+					est.cleanup(shp, vertexTolerance, minMergeAngleDegrees);
 				}
 				i++;
 			}
@@ -271,9 +269,9 @@ namespace com.esri.tool
 			try
 			{
 				com.procedural.cemodel.IShape shp = MultipatchUtilities.multipatchToShape(est, multipatch);
-				if (((float) vertexTolerance + (float) minMergeAngleDegrees) > 0f)
+				if (vertexTolerance + minMergeAngleDegrees > 0f)
 				{
-					est.cleanup(shp, (float) vertexTolerance, (float) minMergeAngleDegrees);
+					est.cleanup(shp, vertexTolerance, minMergeAngleDegrees);
 				}
 				est.modifyScene(java.util.Collections.singleton(shp), null, false);
 				return ((ToolShape) shp).getNativeHandle();
@@ -299,9 +297,9 @@ namespace com.esri.tool
 					est.error(new Options(est), new java.lang.NullPointerException("shape buffer does not contain a valid polygon"));
 					return 0L;
 				}
-				if (((float) vertexTolerance + (float) minMergeAngleDegrees) > 0f)
+				if (vertexTolerance + minMergeAngleDegrees > 0f)
 				{
-					est.cleanup(shp, (float) vertexTolerance, (float) minMergeAngleDegrees);
+					est.cleanup(shp, vertexTolerance, minMergeAngleDegrees);
 				}
 				est.modifyScene(java.util.Collections.singleton(shp), null, false);
 				return ((ToolShape) shp).getNativeHandle();
@@ -347,7 +345,7 @@ namespace com.esri.tool
 		{
 			com.procedural.cemodel.IShape shp = est.getShape(shapeHandle);
 			// Returns null when the handle is unknown or the shape is not a Shape.
-			return shp is Shape ? (Shape) shp : null;
+			return shp as Shape;
 		}
 
 		/// <summary>
@@ -399,7 +397,7 @@ namespace com.esri.tool
 
 		public virtual void setGrid(float oX, float oY, float oZ, float xX, float xY, float xZ, float yX, float yY, float yZ, float zX, float zY, float zZ)
 		{
-			est.setGrid(new Vector3Df((float) oX, (float) oY, (float) oZ), new Vector3Df((float) xX, (float) xY, (float) xZ), new Vector3Df((float) yX, (float) yY, (float) yZ), new Vector3Df((float) zX, (float) zY, (float) zZ));
+			est.setGrid(new Vector3Df(oX, oY, oZ), new Vector3Df(xX, xY, xZ), new Vector3Df(yX, yY, yZ), new Vector3Df(zX, zY, zZ));
 		}
 
 		public virtual float[] getGrid()
@@ -520,8 +518,8 @@ namespace com.esri.tool
 				job.put("posX", java.lang.Float.valueOf(ox));
 				job.put("posY", java.lang.Float.valueOf(oy));
 				job.put("posZ", java.lang.Float.valueOf(oz));
-				Vector3Df p = new Vector3Df((float) ox, (float) oy, (float) oz);
-				Vector3Df n = new Vector3Df((float) nx, (float) ny, (float) nz).normalize();
+				Vector3Df p = new Vector3Df(ox, oy, oz);
+				Vector3Df n = new Vector3Df(nx, ny, nz).normalize();
 				// Pick a helper axis that is not parallel to the normal so the cross product below
 				// is non-zero. If x or y is non-zero, Z is used; a normal along Z alone gets Y. If
 				// the normal is zero, the helper stays ONE.
@@ -545,9 +543,9 @@ namespace com.esri.tool
 				xAxis = n.cross(xAxis).normalize();
 				Vector3Df zAxis = xAxis.cross(n);
 				Vector3Df a = MathUtilities.extractEulerAngles(xAxis, n, zAxis);
-				job.put("xAngle", java.lang.Double.valueOf(java.lang.Math.toDegrees((double) a.c[0])));
-				job.put("yAngle", java.lang.Double.valueOf(java.lang.Math.toDegrees((double) a.c[1])));
-				job.put("zAngle", java.lang.Double.valueOf(java.lang.Math.toDegrees((double) a.c[2])));
+				job.put("xAngle", java.lang.Double.valueOf(java.lang.Math.toDegrees(a.c[0])));
+				job.put("yAngle", java.lang.Double.valueOf(java.lang.Math.toDegrees(a.c[1])));
+				job.put("zAngle", java.lang.Double.valueOf(java.lang.Math.toDegrees(a.c[2])));
 				// The first run uses start rule "SliceDistance" to measure the plane against the
 				// mesh. The second run uses "Slice" and reuses the same job with the measured
 				// distance added.
@@ -619,7 +617,7 @@ namespace com.esri.tool
 			int iFace = mesh.getFaceCount();
 			while (true)
 			{
-				iFace += -1;
+				iFace--;
 				if (iFace < 0 || !(java.lang.Math.abs(IC3DGeometryContainerUtils.calcNormal(mesh, iFace).dot(normal)) > tolAngle))
 				{
 					break;
@@ -640,7 +638,7 @@ namespace com.esri.tool
 		/// </summary>
 		private static void progress(IProgressListener progress, int percent)
 		{
-			if (progress != null && !progress.progress((float) (percent / 100f)))
+			if (progress != null && !progress.progress(percent / 100f))
 			{
 				throw new OperationCanceled();
 			}
@@ -654,7 +652,7 @@ namespace com.esri.tool
 
 		public virtual float screenToRenderScale(float x, float y, float z, float pixels)
 		{
-			return est.mapViewportToRenderScale(new Vector3Df((float) x, (float) y, (float) z), (float) pixels);
+			return est.mapViewportToRenderScale(new Vector3Df(x, y, z), pixels);
 		}
 
 
@@ -745,19 +743,17 @@ namespace com.esri.tool
 
 		public virtual void applyMaterialToSelection(bool commit)
 		{
-			int _commit = commit?1:0;
-			est.material.applyMaterialToSelection(_commit != 0);
+			est.material.applyMaterialToSelection(commit);
 		}
 
 		public virtual void applyMaterialToObject(object o, bool commit)
 		{
-			int _commit = commit?1:0;
-			est.material.applyMaterialToObject(o, _commit != 0);
+			est.material.applyMaterialToObject(o, commit);
 		}
 
 		public virtual void setColorMaterial(float red, float green, float blue, float alpha)
 		{
-			est.material.setColorMaterial((float) red, (float) green, (float) blue, (float) alpha);
+			est.material.setColorMaterial(red, green, blue, alpha);
 		}
 
 		public virtual void setColorMapMaterial(int width, int height, byte[] colorMap, byte[] alpha)
