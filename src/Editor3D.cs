@@ -239,16 +239,8 @@ namespace com.esri.tool
 		/// </summary>
 		public virtual void cleanupShapes(long[] shapeHandles, float vertexTolerance, float minMergeAngleDegrees)
 		{
-			long[] arr = shapeHandles;
-			int len = arr.Length;
-			int i = 0;
-			while (true)
+			foreach (long h in shapeHandles)
 			{
-				if (i >= len)
-				{
-					break;
-				}
-				long h = arr[i];
 				com.procedural.cemodel.IShape shp = est.getShape(h);
 				// Cleanup runs only when the tolerance and angle add up to more than zero, so
 				// passing 0 and 0 skips it. Unknown handles are skipped silently.
@@ -256,7 +248,6 @@ namespace com.esri.tool
 				{
 					est.cleanup(shp, vertexTolerance, minMergeAngleDegrees);
 				}
-				i++;
 			}
 		}
 
@@ -433,18 +424,13 @@ namespace com.esri.tool
 			IdentityHashSet newSelection = new IdentityHashSet();
 			if (shapesHandles != null)
 			{
-				long[] arr = shapesHandles;
-				int len = arr.Length;
-				int i = 0;
-				while (i < len)
+				foreach (long handle in shapesHandles)
 				{
-					long shp = arr[i];
-					Shape @object = getShape(shp);
-					if (@object != null)
+					Shape shape = getShape(handle);
+					if (shape != null)
 					{
-						newSelection.add(@object);
+						newSelection.add(shape);
 					}
-					i++;
 				}
 			}
 			est.setModelSelection(newSelection, ITargetTool.SelectionMode.REPLACE);
@@ -461,17 +447,12 @@ namespace com.esri.tool
 			if (o is ToolShape)
 			{
 				int c = o.getFaceCount();
-				int[] arr = faceIndices;
-				int len = arr.Length;
-				int i = 0;
-				while (i < len)
+				foreach (int index in faceIndices)
 				{
-					int index = arr[i];
 					if (index < c)
 					{
 						selObjs.add(((ToolShape) o).getFace(index));
 					}
-					i++;
 				}
 				est.setModelSelection(selObjs, ITargetTool.SelectionMode.ADD);
 			}
@@ -488,17 +469,12 @@ namespace com.esri.tool
 			if (o is ToolShape)
 			{
 				int c = o.getFaceCount();
-				int[] arr = faceIndices;
-				int len = arr.Length;
-				int i = 0;
-				while (i < len)
+				foreach (int index in faceIndices)
 				{
-					int index = arr[i];
 					if (index < c)
 					{
 						selObjs.add(((ToolShape) o).getFace(index));
 					}
-					i++;
 				}
 				est.setModelSelection(selObjs, ITargetTool.SelectionMode.SUBTRACT);
 			}
@@ -566,14 +542,9 @@ namespace com.esri.tool
 				// stripped from every result mesh before it is written out.
 				if (!closeCut)
 				{
-					PRTResult[] arr = r;
-					int len = arr.Length;
-					int i = 0;
-					while (i < len)
+					foreach (PRTResult result in r)
 					{
-						PRTResult gs = arr[i];
-						removeClosing(gs.gu, p, n);
-						i++;
+						removeClosing(result.gu, p, n);
 					}
 				}
 				// The return value is a bit mask: 1 means front was filled, 2 means back was
@@ -719,16 +690,10 @@ namespace com.esri.tool
 		{
 			CombineFacesState op = new CombineFacesState(est, sourceObjects, null, null, leadShape);
 			int inFaceCount = 0;
-			java.util.List ary = op.getSourceShapes();
-			int inShapeCount = ary.size();
-			java.util.Iterator it = ary.iterator();
-			while (true)
+			java.util.List sourceShapes = op.getSourceShapes();
+			int inShapeCount = sourceShapes.size();
+			foreach (com.procedural.cemodel.IShape shp in sourceShapes)
 			{
-				if (!it.hasNext())
-				{
-					break;
-				}
-				com.procedural.cemodel.IShape shp = (com.procedural.cemodel.IShape) it.next();
 				inFaceCount += shp.getFaceCount();
 			}
 			// Sets an undo mark before the commit so the union and the cleanup that follows are

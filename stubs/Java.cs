@@ -84,19 +84,12 @@ namespace java.util
 	using System.Collections;
 	using System.Collections.Generic;
 
-	public interface Iterator
-	{
-		bool hasNext();
-		object next();
-	}
-
 	public interface Collection : IEnumerable
 	{
 		int size();
 		bool add(object o);
 		bool remove(object o);
 		bool contains(object o);
-		Iterator iterator();
 		object[] toArray();
 	}
 
@@ -137,23 +130,9 @@ namespace java.util
 
 		public virtual bool contains(object o) => Contains(o);
 
-		public virtual Iterator iterator() => new Iter(ToArray());
-
 		public virtual object[] toArray() => ToArray();
 
 		public virtual object get(int i) => this[i];
-
-		private class Iter : Iterator
-		{
-			private object[] a;
-			private int i;
-
-			internal Iter(object[] a) => this.a = a;
-
-			public bool hasNext() => i < a.Length;
-
-			public object next() => a[i++];
-		}
 	}
 
 	public class ArrayList : AbstractCollection, List
