@@ -702,7 +702,7 @@ namespace com.esri.tool
 			est.commit(op);
 			// A fixed 1e-6 vertex tolerance and a 1 degree merge angle tidy up the merged shape.
 			est.cleanup(leadShape, 1E-06f, 1f);
-			est.info((new java.lang.StringBuilder()).append("Union Tool: Selected ").append(inShapeCount).append(" shape(s) with ").append(inFaceCount).append(" face(s). Merged into 1 shape with ").append(leadShape.getFaceCount()).append(" face(s).").toString());
+			est.info("Union Tool: Selected " + inShapeCount + " shape(s) with " + inFaceCount + " face(s). Merged into 1 shape with " + leadShape.getFaceCount() + " face(s).");
 			est.convertToComposite();
 		}
 

@@ -51,19 +51,6 @@ namespace java.lang
 		public static double toDegrees(double r) => r * 180 / System.Math.PI;
 	}
 
-	public class StringBuilder
-	{
-		private System.Text.StringBuilder sb = new System.Text.StringBuilder();
-
-		public virtual StringBuilder append(object o)
-		{
-			sb.Append(o);
-			return this;
-		}
-
-		public virtual string toString() => sb.ToString();
-	}
-
 	public class NullPointerException : System.Exception
 	{
 		public NullPointerException(string msg) : base(msg)
