@@ -323,8 +323,7 @@ public class Editor3DState
 		{
 			foreach (Face f in s.faces)
 			{
-				float[][] ring = f.rings[0].Select(i => s.vertices[(i * 3)..(i * 3 + 3)]).ToArray();
-				if (Math.Abs(IC3DGeometryContainerUtils.calcNormal(s.vertices, f.rings[0]).dot(IC3DGeometryContainerUtils.getVertexPosition(f.rings[0][0], s.vertices).subEq(p))) < 1E-3 && Enumerable.Range(0, 3).All(k => ring.Min(v => v[k]) <= p.c[k] && p.c[k] <= ring.Max(v => v[k])))
+				if (Math.Abs(IC3DGeometryContainerUtils.calcNormal(s.vertices, f.rings[0]).dot(IC3DGeometryContainerUtils.getVertexPosition(f.rings[0][0], s.vertices).subEq(p))) < 1E-3 && Enumerable.Range(0, 3).All(k => f.rings[0].Min(i => s.vertices[i * 3 + k]) <= p.c[k] && p.c[k] <= f.rings[0].Max(i => s.vertices[i * 3 + k])))
 				{
 					return f;
 				}
